@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using Alrero.ExceptionHandling;
+using Alrero.Exceptions;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Xunit;
@@ -40,6 +41,17 @@ namespace Alrero.Tests
                 Assert.StartsWith("Custom text", result.Message);
                 Assert.Same(include ? original : null, result.InnerException);
             }
+        }
+
+        [Fact]
+        public void InvalidSessionExceptionIsRebuiltAsItself()
+        {
+            Exception result = new ExceptionHandler("Custom text", typeof(InvalidOperationException), true)
+                .HandleException(new InvalidSessionException(), Guid.NewGuid());
+
+            Assert.IsType<InvalidSessionException>(result);
+            Assert.StartsWith("Invalid Session", result.Message);
+            Assert.Null(result.InnerException);
         }
 
         [Fact]
