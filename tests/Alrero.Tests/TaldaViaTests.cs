@@ -3,9 +3,12 @@ using System.Collections;
 using System.Configuration;
 using System.Linq;
 using System.Security.Cryptography;
+using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Text;
 using Alrero.Exceptions;
 using Alrero.TaldaVia.Entities;
+using Alrero.TaldaVia.Interfaces;
 using MySql.Data.MySqlClient;
 using Xunit;
 
@@ -214,6 +217,25 @@ namespace Alrero.Tests
 
             Assert.StartsWith("An Error has Occurred.", error.Message);
             Assert.Null(error.InnerException);
+        }
+
+        [Fact]
+        public void HostedServiceAnswersASoapClient()
+        {
+            using (var host = new ServiceHost(typeof(TaldaVia.ServiceNET.TaldaVia)))
+            {
+                host.Open();
+                ServiceEndpoint endpoint = host.Description.Endpoints.Single();
+                var factory = new ChannelFactory<ITaldaVia>(endpoint.Binding, endpoint.Address);
+                ITaldaVia client = factory.CreateChannel();
+
+                var soapSession = new SessionInformation { TokenGuid = client.Login(userName, "pw", Ip).TokenGuid, IPAddress = Ip };
+                UltimoPunto punto = client.GetUltimosPuntos(soapSession).Items.Single(p => p.EquipoVehiculoId == equipoVehiculoId);
+                Assert.Equal("Ana Perez", punto.EquipoVehiculo.Vehiculo.cliente.Entidad.Nya);
+                FaultException fault = Assert.ThrowsAny<FaultException>(() => client.GetSfGuardUser(new SessionInformation { TokenGuid = Guid.NewGuid(), IPAddress = Ip }));
+                Assert.Equal("Invalid Session", fault.Message);
+                factory.Abort();
+            }
         }
 
         private static string Sha1(string text)
