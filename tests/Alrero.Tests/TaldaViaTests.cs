@@ -92,7 +92,7 @@ namespace Alrero.Tests
             var unknown = new SessionInformation { TokenGuid = Guid.NewGuid(), IPAddress = Ip };
             var otherIp = new SessionInformation { TokenGuid = session.TokenGuid, IPAddress = "127.0.0.2" };
             var expired = new SessionInformation { TokenGuid = service.Login(userName, "pw", Ip).TokenGuid, IPAddress = Ip };
-            Execute("UPDATE token SET date_thru = @p0 WHERE token_guid = @p1", DateTime.Now.AddMinutes(-1), expired.TokenGuid.ToString());
+            Scalar("UPDATE token SET date_thru = @p0 WHERE token_guid = @p1", DateTime.Now.AddMinutes(-1), expired.TokenGuid.ToString());
 
             Assert.Throws<InvalidSessionException>(() => service.GetSfGuardUser(unknown));
             Assert.Throws<InvalidSessionException>(() => service.GetSfGuardUser(otherIp));
@@ -103,7 +103,7 @@ namespace Alrero.Tests
         public void TokenPastHalfItsLifeIsExtended()
         {
             string guid = session.TokenGuid.ToString();
-            Execute("UPDATE token SET date_thru = @p0 WHERE token_guid = @p1", DateTime.Now.AddMinutes(5), guid);
+            Scalar("UPDATE token SET date_thru = @p0 WHERE token_guid = @p1", DateTime.Now.AddMinutes(5), guid);
             service.GetSfGuardUser(session);
 
             var thru = (DateTime)Scalar("SELECT date_thru FROM token WHERE token_guid = @p0", guid);
@@ -256,23 +256,13 @@ namespace Alrero.Tests
             return conn;
         }
 
-        private static MySqlCommand Command(MySqlConnection conn, string sql, object[] values)
-        {
-            var cmd = new MySqlCommand(sql, conn);
-            for (int i = 0; i < values.Length; i++)
-            {
-                cmd.Parameters.AddWithValue("@p" + i, values[i]);
-            }
-            return cmd;
-        }
-
         private static int Insert(string table, object row)
         {
             var columns = row.GetType().GetProperties();
             string sql = "INSERT INTO " + table + " (" + string.Join(", ", columns.Select(c => c.Name)) + ") VALUES ("
                 + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
             using (MySqlConnection conn = Open())
-            using (MySqlCommand cmd = Command(conn, sql, columns.Select(c => c.GetValue(row)).ToArray()))
+            using (MySqlCommand cmd = modEntitiesAlrero.Record.Command(conn, null, sql, columns.Select(c => c.GetValue(row)).ToArray()))
             {
                 cmd.ExecuteNonQuery();
                 return (int)cmd.LastInsertedId;
@@ -282,18 +272,9 @@ namespace Alrero.Tests
         private static object Scalar(string sql, params object[] values)
         {
             using (MySqlConnection conn = Open())
-            using (MySqlCommand cmd = Command(conn, sql, values))
+            using (MySqlCommand cmd = modEntitiesAlrero.Record.Command(conn, null, sql, values))
             {
                 return cmd.ExecuteScalar();
-            }
-        }
-
-        private static void Execute(string sql, params object[] values)
-        {
-            using (MySqlConnection conn = Open())
-            using (MySqlCommand cmd = Command(conn, sql, values))
-            {
-                cmd.ExecuteNonQuery();
             }
         }
     }

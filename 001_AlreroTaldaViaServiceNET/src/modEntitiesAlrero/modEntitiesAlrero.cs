@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using MySql.Data.MySqlClient;
+
+// The tests make their rows with the same parameterized commands.
+[assembly: InternalsVisibleTo("Alrero.Tests")]
 
 namespace modEntitiesAlrero
 {
