@@ -463,6 +463,7 @@ namespace Alrero.TaldaVia.ServiceNET
         private void ProcessSession(SessionInformation Session, Boolean CheckSession) {
             if (CheckSession && !IsTokenValid(Session))
             {
+                CloseDBConnection();
                 throw new Alrero.Exceptions.InvalidSessionException();
             }
         }

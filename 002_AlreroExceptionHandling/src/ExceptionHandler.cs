@@ -105,7 +105,6 @@ namespace Alrero.ExceptionHandling
                     // Rebuilt as its own type with its own message and no inner exception.
                     case "InvalidSessionException":
                         msg = ((Exception)exception).Message;
-                        msg += LogException(exception);
                         exType = exception.GetType();
                         break;
                     case "SqlException":
@@ -125,8 +124,8 @@ namespace Alrero.ExceptionHandling
                 }
                 msg += LogException(exception);
                 // exType must have a public constructor taking (string, Exception). Otherwise
-                // Activator throws here, inside the handler.
-                newEx = (Exception)Activator.CreateInstance(exType, msg, innerEx);
+                // this throws here, inside the handler.
+                newEx = (Exception)exType.GetConstructor(new[] { typeof(string), typeof(Exception) }).Invoke(new object[] { msg, innerEx });
             }
             return newEx;
         }

@@ -30,7 +30,7 @@ namespace Alrero.ExceptionHandling
 
         }
 
-        public ExceptionHandlerConfigData(string ExceptionMessageConfigData, Type WrapExceptionTypeConfigData, bool IncludeOriginalExceptionConfigData)
+        public ExceptionHandlerConfigData(string ExceptionMessageConfigData, Type WrapExceptionTypeConfigData, bool IncludeOriginalExceptionConfigData) : this()
         {
             this.ExceptionMessage = ExceptionMessageConfigData;
             this.WrapExceptionType = WrapExceptionTypeConfigData;

@@ -41,6 +41,9 @@ namespace Alrero.Tests
                 Assert.StartsWith("Custom text", result.Message);
                 Assert.Same(include ? original : null, result.InnerException);
             }
+            // ArgumentException also has a (string, string) constructor.
+            Assert.IsType<ArgumentException>(new ExceptionHandler("Custom text", typeof(ArgumentException), false)
+                .HandleException(original, Guid.NewGuid()));
         }
 
         [Fact]
