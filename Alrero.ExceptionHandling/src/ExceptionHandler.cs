@@ -104,7 +104,7 @@ namespace Alrero.ExceptionHandling
                 {
                     // Rebuilt as its own type with its own message and no inner exception.
                     case "InvalidSessionException":
-                        msg = ((Exception)exception).Message;
+                        msg = exception.Message;
                         exType = exception.GetType();
                         break;
                     case "SqlException":

@@ -87,11 +87,11 @@ namespace Alrero.ExceptionHandling
         {
             get
             {
-                return (String)base["ExceptionMessage"];
+                return (String)base[Constants.ExceptionMessagePropertyName];
             }
             set
             {
-                base["ExceptionMessage"] = value;
+                base[Constants.ExceptionMessagePropertyName] = value;
             }
         }
 
@@ -106,7 +106,7 @@ namespace Alrero.ExceptionHandling
             }
             set
             {
-                base["IncludeOriginalException"] = value;
+                base[Constants.IncludeOriginalExceptionPropertyName] = value;
             }
         }
 
