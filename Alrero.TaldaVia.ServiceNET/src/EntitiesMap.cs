@@ -46,8 +46,8 @@ namespace Alrero.TaldaVia.ServiceNET
       // AddRange enumerates the query once, keeping the input order. A null list makes the query
       // throw ArgumentNullException. If any record fails to map, the exception leaves this method
       // and no partially filled collection is returned.
-      ret.Items.AddRange(from _EV in sf_guard_user_list
-                         select GetSFGuardUser(_EV));
+      ret.Items.AddRange(from item in sf_guard_user_list
+                         select GetSFGuardUser(item));
       return ret;
     }
 
@@ -74,8 +74,8 @@ namespace Alrero.TaldaVia.ServiceNET
       {
         Items = new List<EquipoVehiculo>()
       };
-      ret.Items.AddRange(from _EV in equipo_vehiculo_list
-                         select GetEquipoVehiculo(_EV));
+      ret.Items.AddRange(from item in equipo_vehiculo_list
+                         select GetEquipoVehiculo(item));
       return ret;
     }
 
@@ -97,8 +97,8 @@ namespace Alrero.TaldaVia.ServiceNET
       {
         Items = new List<Alerta>()
       };
-      ret.Items.AddRange(from _EV in alerta_list
-                         select GetAlerta(_EV));
+      ret.Items.AddRange(from item in alerta_list
+                         select GetAlerta(item));
       return ret;
     }
 
@@ -126,8 +126,8 @@ namespace Alrero.TaldaVia.ServiceNET
       {
         Items = new List<Chip>()
       };
-      ret.Items.AddRange(from _EV in chip_list
-                         select GetChip(_EV));
+      ret.Items.AddRange(from item in chip_list
+                         select GetChip(item));
       return ret;
     }
 
@@ -150,37 +150,37 @@ namespace Alrero.TaldaVia.ServiceNET
       {
         Items = new List<Cliente>()
       };
-      ret.Items.AddRange(from _EV in cliente_list
-                         select GetCliente(_EV));
+      ret.Items.AddRange(from item in cliente_list
+                         select GetCliente(item));
       return ret;
     }
 
-    public static Alrero.TaldaVia.Entities.Entidad GetEntidad(modEntitiesAlrero.entidad enti)
+    public static Alrero.TaldaVia.Entities.Entidad GetEntidad(modEntitiesAlrero.entidad entidad)
     {
       return new Alrero.TaldaVia.Entities.Entidad
       {
-        Id = enti.id,
-        Nya = enti.nya,
-        Domicilio = enti.domicilio,
-        Mail = enti.mail,
-        FechaNac = enti.fecha_nac,
-        Documento = enti.documento,
-        TipoDoc = enti.tipo_doc,
-        Sexo = enti.sexo,
-        Observacion = enti.observacion,
-        activo = enti.activo,
-        LocalidadId = enti.localidad_id
+        Id = entidad.id,
+        Nya = entidad.nya,
+        Domicilio = entidad.domicilio,
+        Mail = entidad.mail,
+        FechaNac = entidad.fecha_nac,
+        Documento = entidad.documento,
+        TipoDoc = entidad.tipo_doc,
+        Sexo = entidad.sexo,
+        Observacion = entidad.observacion,
+        activo = entidad.activo,
+        LocalidadId = entidad.localidad_id
       };
     }
 
-    public static Entidades GetEntidades(List<modEntitiesAlrero.entidad> cliente_list)
+    public static Entidades GetEntidades(List<modEntitiesAlrero.entidad> entidad_list)
     {
       var ret = new Entidades
       {
         Items = new List<Entidad>()
       };
-      ret.Items.AddRange(from _EV in cliente_list
-                         select GetEntidad(_EV));
+      ret.Items.AddRange(from item in entidad_list
+                         select GetEntidad(item));
       return ret;
     }
 
@@ -202,8 +202,8 @@ namespace Alrero.TaldaVia.ServiceNET
       {
         Items = new List<Equipo>()
       };
-      ret.Items.AddRange(from _EV in equipo_list
-                         select GetEquipo(_EV));
+      ret.Items.AddRange(from item in equipo_list
+                         select GetEquipo(item));
       return ret;
     }
 
@@ -240,8 +240,8 @@ namespace Alrero.TaldaVia.ServiceNET
       };
       // GetUltimoPunto dereferences punto for every element, so a single row without it makes the
       // whole list call fail.
-      ret.Items.AddRange(from _EV in ultimo_punto_list
-                         select GetUltimoPunto(_EV));
+      ret.Items.AddRange(from item in ultimo_punto_list
+                         select GetUltimoPunto(item));
       return ret;
     }
     public static Alrero.TaldaVia.Entities.Vehiculo GetVehiculo(modEntitiesAlrero.vehiculo vehiculo)
@@ -268,8 +268,8 @@ namespace Alrero.TaldaVia.ServiceNET
       {
         Items = new List<Vehiculo>()
       };
-      ret.Items.AddRange(from _EV in vehiculo_list
-                         select GetVehiculo(_EV));
+      ret.Items.AddRange(from item in vehiculo_list
+                         select GetVehiculo(item));
       return ret;
     }
     public static Alrero.TaldaVia.Entities.VehiculoTipo GetVehiculoTipo(modEntitiesAlrero.vehiculo_tipo vehiculotipo)
@@ -288,8 +288,8 @@ namespace Alrero.TaldaVia.ServiceNET
       {
         Items = new List<VehiculoTipo>()
       };
-      ret.Items.AddRange(from _EV in vehiculotipo_list
-                         select GetVehiculoTipo(_EV));
+      ret.Items.AddRange(from item in vehiculotipo_list
+                         select GetVehiculoTipo(item));
       return ret;
     }
 

@@ -36,9 +36,9 @@ namespace Alrero.TaldaVia.ServiceNET
                 int UserId = 0;
                 if (!String.IsNullOrEmpty(User.id) && Int32.TryParse(User.id, out UserId))
                 {
-                    IDictionary abc = (IDictionary)ConfigurationManager.GetSection("securityLoginCofig");
-                    DateTime CheckSuccesDate = LoginDateTime.AddMinutes( -Int32.Parse((String)abc["LockedAccountMinutes"]));
-                    int MaxAttempts = Int32.Parse( (String)abc["LockedAccountAttempts"] );
+                    IDictionary conf = (IDictionary)ConfigurationManager.GetSection("securityLoginCofig");
+                    DateTime CheckSuccesDate = LoginDateTime.AddMinutes( -Int32.Parse((String)conf["LockedAccountMinutes"]));
+                    int MaxAttempts = Int32.Parse( (String)conf["LockedAccountAttempts"] );
                     List<modEntitiesAlrero.token> Attempts = modEntitiesAlrero.token.FillListByUserNameFromDateLast(UserId, CheckSuccesDate, MaxAttempts, ref conn);
                     if (!Attempts.Exists(t=> t.result == "LOGIN_SUCCESSFULLY")  && Attempts.Count == MaxAttempts)
                     {
@@ -56,7 +56,7 @@ namespace Alrero.TaldaVia.ServiceNET
                     else if (VerifyPassword(UserName, Password, User))
                     {
                         result.TokenGuid = Guid.NewGuid();
-                        result.Timeout = Int32.Parse( (String)abc["LoginSessionTimeout"] );
+                        result.Timeout = Int32.Parse( (String)conf["LoginSessionTimeout"] );
 
                         Token.token_guid = result.TokenGuid;
                         Token.user_id = UserId;
@@ -166,7 +166,6 @@ namespace Alrero.TaldaVia.ServiceNET
                 ultimoPunto = EntitiesMap.GetUltimoPunto(ultimo_punto);
                 modEntitiesAlrero.equipo_vehiculo equipo_vehiculo = new modEntitiesAlrero.equipo_vehiculo();
                 modEntitiesAlrero.vehiculo vehiculo = new modEntitiesAlrero.vehiculo();
-                modEntitiesAlrero.cliente cliente = new modEntitiesAlrero.cliente();
                 equipo_vehiculo.FillByequipo_vehiculo(ultimoPunto.EquipoVehiculoId, ref conn);
                 vehiculo.FillByvehiculo(equipo_vehiculo.vehiculo_id, ref conn);
                 ultimoPunto.EquipoVehiculo = EntitiesMap.GetEquipoVehiculo(equipo_vehiculo);
